@@ -58,7 +58,7 @@ namespace StringsFinder2
         {
             try
             {
-                if (args.Length == 1 & Operators.CompareString(args[0], "/?", false) == 0)
+                if (args.Length == 1 && Operators.CompareString(args[0], "/?", false) == 0)
                 {
                     WriteToConsole(Console.Out, StringsFinder2.My.Resources.Resources.help);
                     Environment.Exit(0);
