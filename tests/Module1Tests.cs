@@ -65,7 +65,7 @@ namespace StringsFinder2.Tests
         [Theory]
         [InlineData("Expected filename")]
         [InlineData("Expected filename", "file.bin")]
-        [InlineData("Error: ", "missing-file.bin", "all")]
+        [InlineData("missing-file.bin", "missing-file.bin", "all")]
         public void UsageErrorsExitWithOne(string message, params string[] args)
         {
             (int code, string output, string error) = Run(args);
