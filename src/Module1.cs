@@ -93,7 +93,7 @@ namespace StringsFinder2
 
                     if (byteValue >= 32 & byteValue <= 126)
                     {
-                        Module1.currentstring += Conversions.ToString(Strings.Chr(byteValue));
+                        currentstring += Strings.Chr(byteValue);
                         skippedNull = false;
                     }
                     else if (byteValue == 0 & !skippedNull & wideMode)
